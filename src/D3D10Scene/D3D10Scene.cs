@@ -3,6 +3,37 @@ using System.Windows.Forms;
 namespace D3D10Scene
 {
     /// <summary>
+    /// The view the host is told about. MainMenu is 0, so a new scene starts on the main menu.
+    /// </summary>
+    public enum eVT
+    {
+        MainMenu,
+        CarouselView,
+        SearchView,
+        DetailsView,
+        Unknown
+    }
+    public enum eFMEState
+    {
+        Standby = 0,
+        IntoCarousel = 1,
+        InitializeScrollUp = 2,
+        ScrollingUp = 3,
+        InitializeScrollDown = 4,
+        ScrollingDown = 5,
+        ScrollingToDetails = 6,
+        WindingDetailsUp = 7,
+        WindingDetailsDown = 8,
+        ScrollingDetailsVertically = 9,
+        WindingDetailsBackUp = 10,
+        Scrolling = 11
+    }
+    public delegate void NearViewSelect(ControlLocationInfo item);
+    public delegate void ViewTransitionCallback(uint fromView, uint toView);
+    public delegate void PictureCallback2();
+    public delegate void PositionCallback();
+    public delegate void BitmapCallback();
+    /// <summary>
     /// Plain data holder for one control's layout. The properties are read-only, but the backing
     /// fields are public, so any caller can change the values the properties report.
     /// </summary>

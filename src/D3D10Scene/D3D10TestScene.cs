@@ -458,11 +458,11 @@ namespace D3D10Scene {
                     }
 
                     m_iStateCheckpointCount = 0;
+                    m_nState = (uint)NewState;
                     if (m_eLastFromViewReported != lastToView || m_eLastToViewReported != newView) {
                         vtptr.Invoke((uint)lastToView, (uint)newView);
                         m_eLastFromViewReported = lastToView;
                         m_eLastToViewReported = newView;
-                        m_nState = (uint)NewState;
 
                         if (NewState == eFMEState.ScrollingToDetails) {
                             ControlLocationInfo item = GetControlLocation();
@@ -596,13 +596,13 @@ namespace D3D10Scene {
                     lastSearchView = eVT.SearchView;
                 }
                 m_iStateCheckpointCount = 0;
+                m_nState = 11u;
 
                 if (m_eLastFromViewReported != lastSearchView || m_eLastToViewReported != eVT.CarouselView)
                 {
                     vtptr.Invoke((uint)lastSearchView, (uint)eVT.CarouselView);
                     m_eLastFromViewReported = lastSearchView;
                     m_eLastToViewReported = eVT.CarouselView;
-                    m_nState = 11u;
                 }
                 return;
             }
@@ -641,12 +641,12 @@ namespace D3D10Scene {
             m_iStateCheckpointCount = 0;
 
             // Every other state leads to details with state 10, including state 0.
+            m_nState = 10u;
             if (m_eLastFromViewReported != lastToView || m_eLastToViewReported != eVT.DetailsView)
             {
                 vtptr.Invoke((uint)lastToView, (uint)eVT.DetailsView);
                 m_eLastFromViewReported = lastToView;
                 m_eLastToViewReported = eVT.DetailsView;
-                m_nState = 10u;
             }
         }
         public unsafe void ScrollRight(uint x, uint y) {
@@ -676,13 +676,13 @@ namespace D3D10Scene {
                     lastSearchView = eVT.SearchView;
                 }
                 m_iStateCheckpointCount = 0;
+                m_nState = 11u;
 
                 if (m_eLastFromViewReported != lastSearchView || m_eLastToViewReported != eVT.CarouselView)
                 {
                     vtptr.Invoke((uint)lastSearchView, (uint)eVT.CarouselView);
                     m_eLastFromViewReported = lastSearchView;
                     m_eLastToViewReported = eVT.CarouselView;
-                    m_nState = 11u;
                 }
                 return;
             }
@@ -719,12 +719,12 @@ namespace D3D10Scene {
             }
             m_iStateCheckpointCount = 0;
 
+            m_nState = 10u;
             if (m_eLastFromViewReported != lastToView || m_eLastToViewReported != eVT.DetailsView)
             {
                 vtptr.Invoke((uint)lastToView, (uint)eVT.DetailsView);
                 m_eLastFromViewReported = lastToView;
                 m_eLastToViewReported = eVT.DetailsView;
-                m_nState = 10u;
             }
         }
         public bool D3DValid() {
