@@ -21,17 +21,17 @@ namespace SysUtil{
                 // Thresholds are the Direct3D feature-level values from 0xB000 (11_0) down to
                 // 0x9100 (9_1), tested highest first. A lower level leaves 0 but still returns
                 // true.
-                if ((int)NativeGlobals.FeatureLevel >= 45056) {
+                if (NativeGlobals.FeatureLevel >= D3D_FEATURE_LEVEL.D3D_FEATURE_LEVEL_11_0) {
                     m_uiMaxDXLevel = 110u;
-                } else if ((int)NativeGlobals.FeatureLevel >= 41216) {
+                } else if (NativeGlobals.FeatureLevel >= D3D_FEATURE_LEVEL.D3D_FEATURE_LEVEL_10_1) {
                     m_uiMaxDXLevel = 101u;
-                } else if ((int)NativeGlobals.FeatureLevel >= 40960) {
+                } else if (NativeGlobals.FeatureLevel >= D3D_FEATURE_LEVEL.D3D_FEATURE_LEVEL_10_0) {
                     m_uiMaxDXLevel = 100u;
-                } else if ((int)NativeGlobals.FeatureLevel >= 37632) {
+                } else if (NativeGlobals.FeatureLevel >= D3D_FEATURE_LEVEL.D3D_FEATURE_LEVEL_9_3) {
                     m_uiMaxDXLevel = 93u;
-                } else if ((int)NativeGlobals.FeatureLevel >= 37376) {
+                } else if (NativeGlobals.FeatureLevel >= D3D_FEATURE_LEVEL.D3D_FEATURE_LEVEL_9_2) {
                     m_uiMaxDXLevel = 92u;
-                } else if ((int)NativeGlobals.FeatureLevel >= 37120) {
+                } else if (NativeGlobals.FeatureLevel >= D3D_FEATURE_LEVEL.D3D_FEATURE_LEVEL_9_1) {
                     m_uiMaxDXLevel = 91u;
                 }
 
