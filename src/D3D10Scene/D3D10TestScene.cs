@@ -122,14 +122,10 @@ namespace D3D10Scene {
         /// returned as 0xFFFFFFFF.
         /// </summary>
         public uint GetInitResult() {
-            int f = m_hrD3DInit;
-            int g;
-            if (f >= 0) {
-                g = 0;
-            } else {
-                g = f;
+            if (m_hrD3DInit >= 0) {
+                return 0u;
             }
-            return (uint)g;
+            return (uint)m_hrD3DInit;
         }
 
         /// <summary>
@@ -138,12 +134,12 @@ namespace D3D10Scene {
         /// which this method does not do itself.
         /// </summary>
         public void ShutdownThreads() {
-            uint f = 0u;
+            uint waited = 0u;
             m_bShutdown = true;
             if (bRenderingThreadStarted) {
-                while (othread != null && f < 3000u) {
+                while (othread != null && waited < 3000u) {
                     NativeGlobals.Sleep(500u);
-                    f = f + 500u;
+                    waited += 500u;
                     if (!bRenderingThreadStarted) {
                         break;
                     }
@@ -151,9 +147,8 @@ namespace D3D10Scene {
             }
             // A thread still marked as started after the wait is aborted rather than joined.
             if (bRenderingThreadStarted) {
-                System.Threading.Thread g = othread;
-                if (g != null) {
-                    g.Abort();
+                if (othread != null) {
+                    othread.Abort();
                 }
             }
             bRenderingThreadStarted = false;
@@ -161,8 +156,7 @@ namespace D3D10Scene {
         public unsafe IntPtr GetRenderTarget11() {
             // The raw texture pointer is wrapped without adding a reference, so it is valid only
             // while this scene holds the texture.
-            IntPtr f = new System.IntPtr((void*)m_pTexture2D11);
-            return f;
+            return new IntPtr(m_pTexture2D11);
         }
         public unsafe CameraInfo GetCameraPos() {
             CameraInfo ret = new CameraInfo();
