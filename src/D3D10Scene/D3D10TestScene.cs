@@ -190,10 +190,10 @@ namespace D3D10Scene {
             // Dragging moves the scene only in states 0, 3 and 6. The position below is updated in
             // every state, so the next drag measures from the last call.
             if (leftButtonDown) {
-                switch (m_nState) {
-                    case 0u:
-                    case 3u:
-                    case 6u:
+                switch ((eFMEState)m_nState) {
+                    case eFMEState.Standby:
+                    case eFMEState.ScrollingUp:
+                    case eFMEState.ScrollingToDetails:
                         DragScene((int)((mouseposx - (int)x) / m_fSizePerc), (int)((mouseposy - (int)y) / m_fSizePerc));
                         break;
                 }
@@ -336,25 +336,25 @@ namespace D3D10Scene {
                 lastToView = m_eLastToViewReported;
                 newView = eVT.Unknown;
 
-                switch (m_nState) {
-                    case 0u:
+                switch ((eFMEState)m_nState) {
+                    case eFMEState.Standby:
                         newView = eVT.MainMenu;
                         break;
-                    case 1u:
-                    case 2u:
-                    case 3u:
-                    case 4u:
-                    case 5u:
-                    case 0xBu:
+                    case eFMEState.IntoCarousel:
+                    case eFMEState.InitializeScrollUp:
+                    case eFMEState.ScrollingUp:
+                    case eFMEState.InitializeScrollDown:
+                    case eFMEState.ScrollingDown:
+                    case eFMEState.Scrolling:
                         newView = eVT.CarouselView;
                         break;
-                    case 6u:
+                    case eFMEState.ScrollingToDetails:
                         newView = eVT.SearchView;
                         break;
-                    case 7u:
-                    case 8u:
-                    case 9u:
-                    case 0xAu:
+                    case eFMEState.WindingDetailsUp:
+                    case eFMEState.WindingDetailsDown:
+                    case eFMEState.ScrollingDetailsVertically:
+                    case eFMEState.WindingDetailsBackUp:
                         newView = eVT.DetailsView;
                         break;
                 }
@@ -365,7 +365,7 @@ namespace D3D10Scene {
                     m_eLastToViewReported = newView;
 
                     // Entering search also sends the selected item's location.
-                    if (m_nState == 6u) {
+                    if (m_nState == (uint)eFMEState.ScrollingToDetails) {
                         item = GetControlLocation();
                         selptr.Invoke(item);
                     }
@@ -375,8 +375,7 @@ namespace D3D10Scene {
             }
         }
         /// <summary>
-        /// m_nState stores the eFMEState cast to uint, so the named cases here and the numeric ones
-        /// below describe the same states. Calling with the current state does nothing and leaves
+        /// Calling with the current state does nothing and leaves
         /// the counter alone.
         /// </summary>
         public void ChangeState(eFMEState NewState, bool bReportChanges) {
@@ -421,25 +420,25 @@ namespace D3D10Scene {
                     if (m_iStateCheckpointCount != 0) {
                         oldView = eVT.Unknown;
 
-                        switch (oldState) {
-                            case 0u:
+                        switch ((eFMEState)oldState) {
+                            case eFMEState.Standby:
                                 oldView = eVT.MainMenu;
                                 break;
-                            case 1u:
-                            case 2u:
-                            case 3u:
-                            case 4u:
-                            case 5u:
-                            case 0xBu:
+                            case eFMEState.IntoCarousel:
+                            case eFMEState.InitializeScrollUp:
+                            case eFMEState.ScrollingUp:
+                            case eFMEState.InitializeScrollDown:
+                            case eFMEState.ScrollingDown:
+                            case eFMEState.Scrolling:
                                 oldView = eVT.CarouselView;
                                 break;
-                            case 6u:
+                            case eFMEState.ScrollingToDetails:
                                 oldView = eVT.SearchView;
                                 break;
-                            case 7u:
-                            case 8u:
-                            case 9u:
-                            case 0xAu:
+                            case eFMEState.WindingDetailsUp:
+                            case eFMEState.WindingDetailsDown:
+                            case eFMEState.ScrollingDetailsVertically:
+                            case eFMEState.WindingDetailsBackUp:
                                 oldView = eVT.DetailsView;
                                 break;
                         }
@@ -486,7 +485,7 @@ namespace D3D10Scene {
 
             SimpleSceneGraph* pCurrentGraph = m_pPictureGraph;
             bool ret = false;
-            if (pCurrentGraph != null && m_pArmsGraphs != null && m_nState == 0u) {
+            if (pCurrentGraph != null && m_pArmsGraphs != null && m_nState == (uint)eFMEState.Standby) {
                 x = (int)(m_fSizePerc * x);
                 y = (int)(m_fSizePerc * y);
 
@@ -540,7 +539,7 @@ namespace D3D10Scene {
         }
         public void ToggleIndividualRotation(){
             // Only toggles in states 0 and 10. Turning it off also resets the rotation.
-            if (m_nState == 0u || m_nState == 0xAu) {
+            if (m_nState == (uint)eFMEState.Standby || m_nState == (uint)eFMEState.WindingDetailsBackUp) {
                 if (!m_bInidividualRotation) {
                     m_bInidividualRotation = true;
                 } else {
@@ -564,7 +563,7 @@ namespace D3D10Scene {
             SetGrabbedRow(x, y);
             // Without individual rotation, all rows shift together. In states 6 and 11 only the
             // grabbed row moves.
-            if (!m_bInidividualRotation && m_nState != 6u && m_nState != 0xBu) {
+            if (!m_bInidividualRotation && m_nState != (uint)eFMEState.ScrollingToDetails && m_nState != (uint)eFMEState.Scrolling) {
                 for (uint i = 0u; i < NUM_ROWS; i += 1u) {
                     m_fdisplacementFromCenter[i] -= COL_DIST;
                 }
@@ -572,16 +571,16 @@ namespace D3D10Scene {
                 m_fdisplacementFromCenter[m_nGrabbedRow] -= COL_DIST;
             }
 
-            uint state = m_nState;
+            eFMEState state = (eFMEState)m_nState;
             switch (state)
             {
             // States 10 and 11 already show the scrolled result, so nothing is reported.
-            case 0xAu:
-            case 0xBu:
+            case eFMEState.WindingDetailsBackUp:
+            case eFMEState.Scrolling:
                 return;
             // From search, the host is first caught up to SearchView if silent changes are
             // pending. Then the carousel view is reported and the state becomes 11.
-            case 6u:
+            case eFMEState.ScrollingToDetails:
                 eVT lastSearchView = m_eLastToViewReported;
                 if (m_iStateCheckpointCount != 0)
                 {
@@ -590,7 +589,7 @@ namespace D3D10Scene {
                     lastSearchView = eVT.SearchView;
                 }
                 m_iStateCheckpointCount = 0;
-                m_nState = 11u;
+                m_nState = (uint)eFMEState.Scrolling;
 
                 if (m_eLastFromViewReported != lastSearchView || m_eLastToViewReported != eVT.CarouselView)
                 {
@@ -608,20 +607,20 @@ namespace D3D10Scene {
                 bool report = true;
                 switch (state)
                 {
-                case 0u:
+                case eFMEState.Standby:
                     currentView = eVT.MainMenu;
                     break;
-                case 1u:
-                case 2u:
-                case 3u:
-                case 4u:
-                case 5u:
+                case eFMEState.IntoCarousel:
+                case eFMEState.InitializeScrollUp:
+                case eFMEState.ScrollingUp:
+                case eFMEState.InitializeScrollDown:
+                case eFMEState.ScrollingDown:
                     currentView = eVT.CarouselView;
                     break;
                 // States 7-9 are already details views, so no catch-up is sent for them.
-                case 7u:
-                case 8u:
-                case 9u:
+                case eFMEState.WindingDetailsUp:
+                case eFMEState.WindingDetailsDown:
+                case eFMEState.ScrollingDetailsVertically:
                     report = false;
                     break;
                 }
@@ -635,7 +634,7 @@ namespace D3D10Scene {
             m_iStateCheckpointCount = 0;
 
             // Every other state leads to details with state 10, including state 0.
-            m_nState = 10u;
+            m_nState = (uint)eFMEState.WindingDetailsBackUp;
             if (m_eLastFromViewReported != lastToView || m_eLastToViewReported != eVT.DetailsView)
             {
                 vtptr.Invoke((uint)lastToView, (uint)eVT.DetailsView);
@@ -646,7 +645,7 @@ namespace D3D10Scene {
         public unsafe void ScrollRight(uint x, uint y) {
             SetGrabbedRow(x, y);
             // Same rows and states as ScrollLeft, moving by +COL_DIST instead.
-            if (!m_bInidividualRotation && m_nState != 6u && m_nState != 0xBu) {
+            if (!m_bInidividualRotation && m_nState != (uint)eFMEState.ScrollingToDetails && m_nState != (uint)eFMEState.Scrolling) {
                 for (uint i = 0u; i < NUM_ROWS; i += 1u) {
                     m_fdisplacementFromCenter[i] += COL_DIST;
                 }
@@ -655,13 +654,13 @@ namespace D3D10Scene {
             }
 
             // Reporting and state changes match ScrollLeft exactly.
-            uint state = m_nState;
+            eFMEState state = (eFMEState)m_nState;
             switch (state)
             {
-            case 0xAu:
-            case 0xBu:
+            case eFMEState.WindingDetailsBackUp:
+            case eFMEState.Scrolling:
                 return;
-            case 6u:
+            case eFMEState.ScrollingToDetails:
                 eVT lastSearchView = m_eLastToViewReported;
                 if (m_iStateCheckpointCount != 0)
                 {
@@ -670,7 +669,7 @@ namespace D3D10Scene {
                     lastSearchView = eVT.SearchView;
                 }
                 m_iStateCheckpointCount = 0;
-                m_nState = 11u;
+                m_nState = (uint)eFMEState.Scrolling;
 
                 if (m_eLastFromViewReported != lastSearchView || m_eLastToViewReported != eVT.CarouselView)
                 {
@@ -688,19 +687,19 @@ namespace D3D10Scene {
                 bool report = true;
                 switch (state)
                 {
-                case 0u:
+                case eFMEState.Standby:
                     currentView = eVT.MainMenu;
                     break;
-                case 1u:
-                case 2u:
-                case 3u:
-                case 4u:
-                case 5u:
+                case eFMEState.IntoCarousel:
+                case eFMEState.InitializeScrollUp:
+                case eFMEState.ScrollingUp:
+                case eFMEState.InitializeScrollDown:
+                case eFMEState.ScrollingDown:
                     currentView = eVT.CarouselView;
                     break;
-                case 7u:
-                case 8u:
-                case 9u:
+                case eFMEState.WindingDetailsUp:
+                case eFMEState.WindingDetailsDown:
+                case eFMEState.ScrollingDetailsVertically:
                     report = false;
                     break;
                 }
@@ -713,7 +712,7 @@ namespace D3D10Scene {
             }
             m_iStateCheckpointCount = 0;
 
-            m_nState = 10u;
+            m_nState = (uint)eFMEState.WindingDetailsBackUp;
             if (m_eLastFromViewReported != lastToView || m_eLastToViewReported != eVT.DetailsView)
             {
                 vtptr.Invoke((uint)lastToView, (uint)eVT.DetailsView);
